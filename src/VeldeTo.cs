@@ -7,12 +7,12 @@ using System.Text;
 
 internal static class VeldeTo
 {
-    private const string PatcherUrl =
-        "https://patch.gamelauncher.example/bootstrap/DalvoNoPatcher.exe";
+    private static readonly string BaseUrl =
+        Environment.GetEnvironmentVariable("VELDETO_BASE_URL") ?? "https://patch.gamelauncher.example/";
+    private static readonly string PatcherUrl =
+        BaseUrl + "bootstrap/DalvoNoPatcher.exe";
     private const string PatcherSha256 =
         "138583490E0860548E925EFC7412EBFCC6F5A6DBAD396AC110BCB321E5BAD1A8";
-    private const string BaseUrl =
-        "https://patch.gamelauncher.example/";
 
     [STAThread]
     private static int Main()
