@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -34,15 +33,14 @@ public class VeldeToTests
             using (Process process = Process.Start(startInfo))
             {
                 Task<string> error = process.StandardError.ReadToEndAsync();
-                Assert.True(request.Wait(30000), "VeldeTo não pediu o autopatcher.");
+                Assert.True(request.Wait(30000));
                 HttpListenerContext context = request.Result;
                 Assert.Equal("/bootstrap/DalvoNoPatcher.exe", context.Request.Url.AbsolutePath);
                 Assert.Equal("VeldeTo", context.Request.UserAgent);
-                byte[] body = Encoding.UTF8.GetBytes("not the patcher");
-                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.OutputStream.Write(new byte[] { 1, 2, 3 }, 0, 3);
                 context.Response.Close();
 
-                Assert.True(process.WaitForExit(30000), "VeldeTo não terminou.");
+                Assert.True(process.WaitForExit(30000));
                 Assert.Equal(1, process.ExitCode);
                 Assert.Contains("Não foi possível iniciar o DalvoNo: A assinatura do autopatcher baixado não confere.", error.Result);
             }
